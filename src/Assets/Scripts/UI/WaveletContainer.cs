@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class WaveletContainer : MonoBehaviour {
+
+	public RawImage WaveletImage;
+	public Transform HorizontalTimeScale;
+}
