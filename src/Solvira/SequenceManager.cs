@@ -140,7 +140,7 @@ public class SequenceManager : MonoBehaviour
 
         CameraEventsManager.instance.SetBlackFiler(currentCondition == 1 || currentCondition == 4);
         CameraEventsManager.instance.SetSwayReferencedCamera(currentCondition == 2 || currentCondition == 5);
-        if (Variables.Instance.CurrentExercise == Variables.Exercise.Integration && currentCondition > 2)
+        if (Variables.Instance.CurrentExercise == Variables.Exercises.SOT && currentCondition > 2)
         {
             MotionVREventsManager.instance.EnableSwayReferenced();
         }
@@ -173,7 +173,7 @@ public class SequenceManager : MonoBehaviour
         currentCondition = ConditionsSequence[currentSequenceIndex];
         trialsPerCondition[currentCondition]++;
         RefreshConditionsUI();
-        if (Variables.Instance.CurrentExercise == Variables.Exercise.Integration && currentCondition < 3)
+        if (Variables.Instance.CurrentExercise == Variables.Exercises.SOT && currentCondition < 3)
         {
             MotionVREventsManager.instance.DisableSwayReferenced();
         }

@@ -69,7 +69,7 @@ public class DataOutputManager : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        Virtualis.PatientManager.Communication.OnInitialization.AddListener(() =>
+        Solvira.PatientManager.Communication.OnInitialization.AddListener(() =>
         {
             this.conditionOutput = new ConditionOutputData[6];
 
@@ -199,7 +199,7 @@ public class DataOutputManager : MonoBehaviour
         this.conditionOutput[condition].TrialsOutput[trial - 1].Positions.Add(new Position(currentTime, newPosition));
 
         if(Variables.Instance.Research)
-            ResearchManager.instance.AddData(condition, trial, currentTime, Virtualis.Device.Platform.StaticVR.GetCoP(), Virtualis.Device.Platform.StaticVR.GetRealCoP(), DataInputManager.instance.MainCamera, DataInputManager.instance.GetTrackerPosition(), MotionVREventsManager.instance.GetMotionVRAngles());
+            ResearchManager.instance.AddData(condition, trial, currentTime, Solvira.Device.Platform.StaticVR.GetCoP(), Solvira.Device.Platform.StaticVR.GetRealCoP(), DataInputManager.instance.MainCamera, DataInputManager.instance.GetTrackerPosition(), MotionVREventsManager.instance.GetMotionVRAngles());
     }
 
     // Set the stability score obtained by the patient

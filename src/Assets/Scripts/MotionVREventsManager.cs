@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections;
-using Virtualis.Device.Platform;
-using Virtualis.Device.Platform.Internal;
-using Virtualis.Device.Platform.Internal.MotionVR;
+using Solvira.Device.Platform;
+using Solvira.Device.Platform.Internal;
+using Solvira.Device.Platform.Internal.MotionVR;
 
 public class MotionVREventsManager : MonoBehaviour
 {
@@ -34,7 +34,7 @@ public class MotionVREventsManager : MonoBehaviour
         MotionVR_Manager.FlexibleModeEnabled = Variables.Instance.CurrentExercise == Variables.Exercises.SOT;
 
         // If Standstill then Start MotionVR since it won't be needed after
-        if(Variables.Instance.CurrentExercise == Variables.Exercises.Standstill)
+        if(Variables.Instance.CurrentExercise == Variables.Exercises.CTSIB_VR)
         {
             // Set MotionVR
             this.SetMotionVRFactors(0.0f, true);
@@ -58,7 +58,7 @@ public class MotionVREventsManager : MonoBehaviour
             }
         }
         // Si l'appareil est en Standstill, reset MotionVR
-        else if(Variables.Instance.CurrentExercise == Variables.Exercises.Standstill && MotionVR.IsReady())
+        else if(Variables.Instance.CurrentExercise == Variables.Exercises.CTSIB_VR && MotionVR.IsReady())
         {
             MotionVR.SendModifiers(new LogicalModifiers( 0, 0, 0 ));
         }

@@ -49,7 +49,7 @@ public class ResearchManager : MonoBehaviour
 
     void Start()
     {
-        Virtualis.PatientManager.Communication.OnInitialization.AddListener(() =>
+        Solvira.PatientManager.Communication.OnInitialization.AddListener(() =>
         {
             Debug.Log("Init Research Manager");
 
@@ -98,7 +98,8 @@ public class ResearchManager : MonoBehaviour
         for (int i = 0; i < Variables.Instance.ConditionDuration * sampling; i++)
         {
             float targetTime = (float)i / sampling;
-            int nextIndex = Mathf.Clamp(rawData.FindIndex(x => x.Time > targetTime), 0, rawData.Count - 1);
+            int nextIndex = rawData.FindIndex(x => x.Time > targetTime);
+            nextIndex = nextIndex >= 0 ? nextIndex : rawData.Count - 1;
             RawData nextValue = rawData[nextIndex];
             RawData previousValue = nextIndex - 1 >= 0 ? rawData[nextIndex - 1] : new RawData();
             float alpha = Mathf.InverseLerp(previousValue.Time, nextValue.Time, targetTime);

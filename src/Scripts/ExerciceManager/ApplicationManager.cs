@@ -1,8 +1,6 @@
-using OfflineAnalysis.Plot;
 using UnityEngine;
 
 using Solvira.Device.Platform;
-using Solvira.Tools;
 
 using Solvira.PatientManager;
 using Solvira.Device.Platform.Internal;
@@ -13,6 +11,11 @@ using Solvira.Packages.HostingManager;
 [ExecuteAlways]
 public class ApplicationManager : MonoBehaviour
 {
+    private void Awake()
+    {
+        SetExercice();
+    }
+
     private void SetExercice()
     {
         switch (Projects.GetProjectIndex())

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using OfflineAnalysis;
 using Solvira.Device.Platform;
 using Solvira.Device.Platform.Internal;
 using Solvira.Device.Tracker;

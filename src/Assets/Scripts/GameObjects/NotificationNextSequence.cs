@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using UnityEngine.SceneManagement;
 
 public class NotificationNextSequence : MonoBehaviour
 {
@@ -23,7 +22,7 @@ public class NotificationNextSequence : MonoBehaviour
     private void Start()
     {
         ReleaseMotionButton.gameObject.SetActive(false);
-        WarningText.text = Variables.Instance.CurrentExercise == Variables.Exercises.MotionVR ? LocalizationManager.GetTranslation("Warning MotionVR") : LocalizationManager.GetTranslation("Warning Balance Pad");
+        WarningText.text = Variables.Instance.CurrentExercise == Variables.Exercises.SOT ? LocalizationManager.GetTranslation("Warning MotionVR") : LocalizationManager.GetTranslation("Warning Balance Pad");
     }
 
     void OnEnable()
@@ -89,7 +88,7 @@ public class NotificationNextSequence : MonoBehaviour
 
     private void ReleaseButtonBehaviour()
     {
-        if (Variables.Instance.CurrentExercise == Variables.Exercises.MotionVR)
+        if (Variables.Instance.CurrentExercise == Variables.Exercises.SOT)
         {
             if (!Variables.Instance.RandomSequenceOrder && SequenceManager.instance.GetCurrentCondition() == 2 && SequenceManager.instance.GetCurrentTrialNumber() == Variables.Instance.TrialNumber || Variables.Instance.StableBetweenTrials && SequenceManager.instance.GetCurrentCondition() > 2 && !SequenceManager.instance.AssessmentIsOver())
             {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
-using Virtualis.PatientManager;
+using Solvira.PatientManager;
 
 public class UIManager : MonoBehaviour {
 

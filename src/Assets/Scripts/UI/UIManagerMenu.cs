@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Virtualis.PatientManager;
+using Solvira.PatientManager;
 
 public class UIManagerMenu : MonoBehaviour {
 

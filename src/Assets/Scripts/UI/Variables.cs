@@ -1,5 +1,5 @@
 using UnityEngine;
-using Virtualis.PatientManager;
+using Solvira.PatientManager;
 
 public class Variables : MonoBehaviour {
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI.Extensions;
 using UnityEngine.UI;
 using LorreNix.MathFunctions;
-using LorreNix.MathFunctions.MathUtilities;
+using static LorreNix.MathFunctions.MathUtilities;
 
 public class AnalysisTest : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using OfflineAnalysis;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -37,7 +37,7 @@ namespace LorreNix.MathFunctions
                 indexOfMax = array[i].Magnitude > array[indexOfMax].Magnitude ? i : indexOfMax;
             }
 
-            return FourierIndexToFrequency(indexOfMax, array.Length, 1 / Time.fixedDeltaTime);
+            return FourierIndexToFrequency(indexOfMax, array.Length * 2, 1 / Time.fixedDeltaTime);
         }
         #endregion Bound
 
