@@ -73,6 +73,18 @@ public class AssessmentTests : SceneTest
     }
 
     [Fact]
+    public void HCTSIBTakesTheCoPFromTheHeadset()
+    {
+        AssessmentScene scene = Started(0);
+        UnityEngine.Object.Destroy(scene.MainCamera.GetComponent<HeadTracking>());
+        scene.MainCamera.position = new Vector3(0.1f, 1.6f, -0.05f);
+        Run(scene, "next 1");
+        Vector2 cop = DataOutputManager.instance.GetLastValue(0, 1);
+        Assert.Equal(0.1f * Constant.gravityCenterRatio / 0.1835f, cop.x, 4);
+        Assert.Equal(-0.05f * Constant.gravityCenterRatio / 0.119f, cop.y, 4);
+    }
+
+    [Fact]
     public void VisionConditionsBlindOrMoveTheViewAndSpeakInTheLanguage()
     {
         AssessmentScene scene = Assessment(2, language: "French");
