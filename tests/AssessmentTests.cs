@@ -196,15 +196,18 @@ public class AssessmentTests : SceneTest
     }
 
     [Fact]
-    public void RandomOrderKeepsTheFirstTwoConditionsFirst()
+    public void RandomOrderKeepsTheFirstTwoConditionsFirstAndNotifiesTheOneThatRunsNext()
     {
         AssessmentScene scene = Assessment(trials: 2);
         Run(scene, "age 45", "height 175", "random on", "start");
         List<int> order = new List<int>();
         for (int trial = 0; trial < 12; trial++)
         {
+            string described = scene.Notification.VisionDescription.text + "/" + scene.Notification.SupportDescription.text;
             Run(scene, "next");
-            order.Add(SequenceManager.instance.GetCurrentCondition());
+            int condition = SequenceManager.instance.GetCurrentCondition();
+            order.Add(condition);
+            Assert.Equal(ConditionIconsManager.instance.GetVisionTextFromCondition(condition) + "/" + ConditionIconsManager.instance.GetSupportTextFromCondition(condition), described);
         }
         Assert.Equal(new[] { 0, 1 }, order.Take(2));
         Assert.All(Enumerable.Range(0, 6), condition => Assert.Equal(2, order.Count(c => c == condition)));
@@ -235,18 +238,20 @@ public class AssessmentTests : SceneTest
     }
 
     [Fact]
-    public void ResearchWritesTheRawDataResampledAt90Hz()
+    public void ResearchWritesTheRawDataResampledAt90HzUpToAFall()
     {
-        AssessmentScene scene = Started(0, "research on");
-        Run(scene, "next", "next", "next", "next", "next", "next", "next");
+        AssessmentScene scene = Started(0, "research on", "duration 10");
+        Run(scene, "next", "next 1", "interrupt", "next", "next", "next", "next", "next");
         string prefix = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\RawData_";
         string file = Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(prefix + "x"))).Single(f => f.StartsWith(Path.GetFullPath(prefix)) && File.GetLastWriteTime(f) > DateTime.Now.AddMinutes(-1));
         string[] lines = File.ReadAllLines(file);
         File.Delete(file);
         Assert.StartsWith("(tick);(ms)", lines[0]);
         Assert.StartsWith("Global time;Elapsed time", lines[1]);
-        Assert.Equal(6 * 4 * 90, lines.Length - 2);
-        Assert.All(Enumerable.Range(1, 6), condition => Assert.Equal(360, lines.Skip(2).Count(l => l.Split(';')[2] == condition.ToString())));
+        Assert.All(new[] { 1, 3, 4, 5, 6 }, condition => Assert.Equal(10 * 90 - 1, lines.Skip(2).Count(l => l.Split(';')[2] == condition.ToString())));
+        List<float> fallen = lines.Skip(2).Where(l => l.Split(';')[2] == "2").Select(l => float.Parse(l.Split(';')[1])).ToList();
+        Assert.InRange(fallen.Count, 85, 90);
+        Assert.Equal(fallen.Count, fallen.Distinct().Count());
         Assert.Equal(20, lines[100].Split(';').Length);
     }
 }

@@ -126,14 +126,14 @@ public class RuleTests : SceneTest
     }
 
     [Fact]
-    public void ResearchSamplesInterpolateBetweenRecordedSamplesAndHoldTheLast()
+    public void ResearchSamplesInterpolateBetweenRecordedSamplesAndStopAtTheLast()
     {
         Assessment();
         Variables.Instance.ConditionDuration = 0.1f;
         List<RawData> raw = new[] { 0f, 0.05f }.Select(t => new RawData(0, 1, 1, t, new Vector2(t * 20, 0), Vector2.zero, Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero)).ToList();
         List<RawData> sampled = ResearchManager.SampleData(raw);
-        Assert.Equal(9, sampled.Count);
+        Assert.Equal(5, sampled.Count);
         Assert.Equal(20 / 90f, sampled[1].StaticVRInputUA.x, 4);
-        Assert.Equal(1, sampled[8].StaticVRInputUA.x, 4);
+        Assert.Equal(4 / 90f, sampled[4].Time, 4);
     }
 }

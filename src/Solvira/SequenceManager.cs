@@ -66,9 +66,9 @@ public class SequenceManager : MonoBehaviour
 
     public int GetNextCondition()
     {
-        if (GetCurrentTrialNumber() < Variables.Instance.TrialNumber)
+        if (!AssessmentIsOver())
         {
-            return GetCurrentCondition();
+            return ConditionsSequence[currentSequenceIndex];
         }
         else
         {

@@ -98,8 +98,7 @@ public class ResearchManager : MonoBehaviour
         for (int i = 0; i < Variables.Instance.ConditionDuration * sampling; i++)
         {
             float targetTime = (float)i / sampling;
-            int nextIndex = rawData.FindIndex(x => x.Time > targetTime);
-            nextIndex = nextIndex >= 0 ? nextIndex : rawData.Count - 1;
+            int nextIndex = Mathf.Clamp(rawData.FindIndex(x => x.Time > targetTime), 0, rawData.Count - 1);
             RawData nextValue = rawData[nextIndex];
             RawData previousValue = nextIndex - 1 >= 0 ? rawData[nextIndex - 1] : new RawData();
             float alpha = Mathf.InverseLerp(previousValue.Time, nextValue.Time, targetTime);
