@@ -37,9 +37,11 @@ public abstract class Scene
     // A frame waits for the analyses' worker threads, so that a run is the same every time
     public static void Frame()
     {
-        foreach (CalculationThread calculation in CalculationThread.calculationThreads.ToList())
-            (calculationThread.GetValue(calculation) as Thread)?.Join();
-        Player.Frame();
+        Player.Frame(() =>
+        {
+            foreach (CalculationThread calculation in CalculationThread.calculationThreads.ToList())
+                (calculationThread.GetValue(calculation) as Thread)?.Join();
+        });
     }
 
     // Plays frames for the given seconds, or less when done() turns true or the application quits

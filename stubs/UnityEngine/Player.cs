@@ -23,8 +23,10 @@ namespace UnityEngine
         internal static void Register(GameObject gameObject) => objects.Add(gameObject);
         internal static IEnumerable<GameObject> Objects() => objects.Where(o => o.activeInHierarchy).ToList();
 
-        public static void Frame()
+        // settle: the host's wait for its worker threads, at the start and before the coroutines waiting on null or WaitWhile
+        public static void Frame(Action settle)
         {
+            settle();
             Input.BeginFrame();
             foreach (MonoBehaviour behaviour in pendingStart.ToList())
             {
@@ -36,6 +38,7 @@ namespace UnityEngine
             foreach (MonoBehaviour behaviour in behaviours.ToList()) if (behaviour.state.enabled) Send(behaviour, "FixedUpdate");
             Resume(c => c.wait is WaitForFixedUpdate);
             foreach (MonoBehaviour behaviour in behaviours.ToList()) if (behaviour.state.enabled) Send(behaviour, "Update");
+            settle();
             Resume(c => c.wait == null || c.wait is WaitWhile w && !w.predicate());
             Resume(c => c.wait is WaitForEndOfFrame);
             FixedSteps++;
