@@ -229,11 +229,9 @@ public class AssessmentScene : Scene
 
     protected override void Show()
     {
-        {
-            Console.WriteLine("Menu" + (Menu.gameObject.activeInHierarchy ? "" : " (closed)") + ": age '" + Menu.AgeInputfield.text + "', height '" + Menu.HeightInputfield.text + "', duration '" + Menu.ConditionDurationInputfield.text
-                + "', trials " + (Array.FindIndex(Menu.TrialNumberToggle, t => t.isOn) + 1) + ", random " + OnOff(Menu.RandomSequenceToggle) + ", stable " + OnOff(Menu.StableBetweenTrialsToggle)
-                + ", AP sway only " + OnOff(Menu.APSwayToggle) + ", research " + OnOff(Menu.ResearchToggle) + ", Start " + (Menu.StartButton.interactable ? "enabled" : "disabled"));
-        }
+        Console.WriteLine("Menu" + (Menu.gameObject.activeInHierarchy ? "" : " (closed)") + ": age '" + Menu.AgeInputfield.text + "', height '" + Menu.HeightInputfield.text + "', duration '" + Menu.ConditionDurationInputfield.text
+            + "', trials " + (Array.FindIndex(Menu.TrialNumberToggle, t => t.isOn) + 1) + ", random " + OnOff(Menu.RandomSequenceToggle) + ", stable " + OnOff(Menu.StableBetweenTrialsToggle)
+            + ", AP sway only " + OnOff(Menu.APSwayToggle) + ", research " + OnOff(Menu.ResearchToggle) + ", Start " + (Menu.StartButton.interactable ? "enabled" : "disabled"));
         foreach (ConditionUI panel in LeftPanel.ConditionPanels)
         {
             string trials = string.Join(" | ", panel.TrialFeedbacks.Where(t => t.activeSelf).Select(t =>

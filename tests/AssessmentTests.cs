@@ -248,10 +248,11 @@ public class AssessmentTests : SceneTest
         File.Delete(file);
         Assert.StartsWith("(tick);(ms)", lines[0]);
         Assert.StartsWith("Global time;Elapsed time", lines[1]);
-        Assert.All(new[] { 1, 3, 4, 5, 6 }, condition => Assert.Equal(10 * 90 - 1, lines.Skip(2).Count(l => l.Split(';')[2] == condition.ToString())));
-        List<float> fallen = lines.Skip(2).Where(l => l.Split(';')[2] == "2").Select(l => float.Parse(l.Split(';')[1])).ToList();
+        List<string[]> rows = lines.Skip(2).Select(l => l.Split(';')).ToList();
+        Assert.All(new[] { 1, 3, 4, 5, 6 }, condition => Assert.Equal(10 * 90 - 1, rows.Count(r => r[2] == condition.ToString())));
+        List<float> fallen = rows.Where(r => r[2] == "2").Select(r => float.Parse(r[1])).ToList();
         Assert.InRange(fallen.Count, 85, 90);
         Assert.Equal(fallen.Count, fallen.Distinct().Count());
-        Assert.Equal(20, lines[100].Split(';').Length);
+        Assert.Equal(20, rows[98].Length);
     }
 }
