@@ -44,6 +44,7 @@ public class AnalysisTests : SceneTest
         Assert.Equal(0.99f, ellipse.Center.x, 3);
         Assert.Equal(45, ellipse.Rotation * Mathf.Rad2Deg, 0);
         Assert.True(ellipse.A > 10 * ellipse.B);
+        Assert.Equal(Mathf.Sqrt(4.6f * 0.0002f), ellipse.B, 3);
     }
 
     [Fact]

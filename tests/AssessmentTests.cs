@@ -241,6 +241,7 @@ public class AssessmentTests : SceneTest
     public void ResearchWritesTheRawDataResampledAt90HzUpToAFall()
     {
         AssessmentScene scene = Started(0, "research on", "duration 10");
+        scene.MainCamera.eulerAngles = new Vector3(350, 350, 10);
         Run(scene, "next", "next 1", "interrupt", "next", "next", "next", "next", "next");
         string prefix = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\RawData_";
         string file = Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(prefix + "x"))).Single(f => f.StartsWith(Path.GetFullPath(prefix)) && File.GetLastWriteTime(f) > DateTime.Now.AddMinutes(-1));
@@ -254,5 +255,6 @@ public class AssessmentTests : SceneTest
         Assert.InRange(fallen.Count, 85, 90);
         Assert.Equal(fallen.Count, fallen.Distinct().Count());
         Assert.Equal(20, rows[98].Length);
+        Assert.Equal(new[] { "1.6", "-10", "-10", "10" }, new[] { rows[98][9], rows[98][11], rows[98][12], rows[98][13] });
     }
 }

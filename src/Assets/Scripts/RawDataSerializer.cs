@@ -31,7 +31,7 @@ public class RawData
         this.Time = time;
         this.StaticVRInputUA = staticVRInputUA;
         this.StaticVRInputMM = staticVRInputMM;
-        this.HeadsetRotation = new Vector3(headsetRotation.x > 180.0f ? headsetRotation.x - 360 : headsetRotation.x, headsetRotation.y > 180.0f ? 360 - headsetRotation.y : headsetRotation.y, headsetRotation.z > 180.0f ? 360 - headsetRotation.z : headsetRotation.z);
+        this.HeadsetRotation = new Vector3(headsetRotation.x > 180.0f ? headsetRotation.x - 360 : headsetRotation.x, headsetRotation.y > 180.0f ? headsetRotation.y - 360 : headsetRotation.y, headsetRotation.z > 180.0f ? headsetRotation.z - 360 : headsetRotation.z);
         this.HeadsetPosition = headsetPosition;
         this.TrackerPosition = trackerPosition;
         this.MotionVRRotation = motionVRRotation;

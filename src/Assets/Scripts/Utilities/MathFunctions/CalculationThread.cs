@@ -133,7 +133,7 @@ namespace LorreNix.MathFunctions {
 			float a = slope;
 			float b = -1f;
 			float c = origin;
-			return (Mathf.Abs((a * (point.x) + b * (point.y) + c)) / (Mathf.Sqrt(a * a + b * b)));
+			return ((a * (point.x) + b * (point.y) + c) / (Mathf.Sqrt(a * a + b * b)));
 		}
 
 		public class Ellipse {
