@@ -288,10 +288,8 @@ public class DataOutputManager : MonoBehaviour
     {
         Vector2 result = Vector2.one * float.NegativeInfinity;
 
-        foreach(Position positions in this.conditionOutput[condition].TrialsOutput[trial - 1].Positions)
+        foreach(Position position in this.conditionOutput[condition].TrialsOutput[trial - 1].Positions)
         {
-            Position position = (Position)positions;
-            
             if(position.Value.x > result.x)
                 result.x = position.Value.x;
 
@@ -306,10 +304,8 @@ public class DataOutputManager : MonoBehaviour
     {
         Vector2 result = Vector2.one * float.PositiveInfinity;
 
-        foreach(Position positions in this.conditionOutput[condition].TrialsOutput[trial - 1].Positions)
+        foreach(Position position in this.conditionOutput[condition].TrialsOutput[trial - 1].Positions)
         {
-            Position position = (Position)positions;
-            
             if(position.Value.x < result.x)
                 result.x = position.Value.x;
 

@@ -97,7 +97,7 @@ public class ResearchManager : MonoBehaviour
 
         for (int i = 0; i < Variables.Instance.ConditionDuration * sampling; i++)
         {
-            float targetTime = (float)i / sampling;
+            float targetTime = i / sampling;
             int nextIndex = Mathf.Clamp(rawData.FindIndex(x => x.Time > targetTime), 0, rawData.Count - 1);
             RawData nextValue = rawData[nextIndex];
             RawData previousValue = nextIndex - 1 >= 0 ? rawData[nextIndex - 1] : new RawData();

@@ -204,7 +204,7 @@ public class AnalysisTest : MonoBehaviour
 
             for (float angle = 0f; angle < 360; angle+= dashAngle)
             {
-                Gizmos.DrawLine((Vector2)ellipse.GetCoordinatesFromAngle(angle * Mathf.Deg2Rad), (Vector2)ellipse.GetCoordinatesFromAngle((angle + dashAngle) * Mathf.Deg2Rad));
+                Gizmos.DrawLine(ellipse.GetCoordinatesFromAngle(angle * Mathf.Deg2Rad), ellipse.GetCoordinatesFromAngle((angle + dashAngle) * Mathf.Deg2Rad));
             }
         }
     }

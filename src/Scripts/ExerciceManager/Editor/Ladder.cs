@@ -61,7 +61,7 @@ public class Ladder : MonoBehaviour
 
         for (int i = 0; i < verticalBarCount; i++)
         {
-            float normalPosition = ((float)(i) / (float)(verticalBarCount - 1));
+            float normalPosition = ((float)i / (verticalBarCount - 1));
             RectTransform verticalLadder = Instantiate(verticalLadderElement, ladderVerticalContainer);
             RectTransform verticalBar = Instantiate(verticalBarElement, barContainer);
 
@@ -80,7 +80,7 @@ public class Ladder : MonoBehaviour
 
         for (int i = 0; i < horizontalBarCount; i++)
         {
-            float normalPosition = ((float)i / (float)(horizontalBarCount - 1));
+            float normalPosition = ((float)i / (horizontalBarCount - 1));
             RectTransform horizontalLadder = Instantiate(horizontalLadderElement, ladderHorizontalContainer);
             RectTransform horizontalBar = Instantiate(horizontalBarElement, barContainer);
 

@@ -49,7 +49,7 @@ public class WaveletLadder : Ladder
 
         for (int i = 0; i < horizontalBarCount; i++)
         {
-            float normalPosition = ((float)i / (float)(horizontalBarCount - 1));
+            float normalPosition = ((float)i / (horizontalBarCount - 1));
             RectTransform horizontalLadder = Instantiate(horizontalLadderElement, ladderHorizontalContainer);
             RectTransform horizontalBar = Instantiate(horizontalBarElement, barContainer);
 

@@ -95,7 +95,7 @@ namespace LorreNix.MathFunctions
                 int startIndex = Mathf.FloorToInt(data.Count * xIndex / (float)textureSize.x);
                 int endIndex = Mathf.Clamp(startIndex + 1, 0, data.Count - 1);
 
-                Vector2 positionBeatweendIndex = Vector2.Lerp(data[startIndex], data[endIndex], Mathf.InverseLerp(startIndex, endIndex, (float)data.Count * xIndex / (float)textureSize.x));
+                Vector2 positionBeatweendIndex = Vector2.Lerp(data[startIndex], data[endIndex], Mathf.InverseLerp(startIndex, endIndex, (float)data.Count * xIndex / textureSize.x));
                 float angle = Vector2.SignedAngle(Vector2.right.normalized, (positionBeatweendIndex - average).normalized);
                 float radius = Vector2.Distance(positionBeatweendIndex, average);
 

@@ -146,7 +146,7 @@ namespace LorreNix.MathFunctions
                 Vector2[] waveletMorlet = new Vector2[(int)(filterTimeLong)];
                 for (int k = 0; k < filterTimeLong; k++)
                 {
-                    float millieu = 6.0f * k / (float)filterTimeLong - 3.0f;
+                    float millieu = 6.0f * k / filterTimeLong - 3.0f;
                     waveletMorlet[k] = new Vector2((1 / Mathf.Sqrt(2 * Mathf.PI)) * Mathf.Exp(-Mathf.Pow(millieu, 2) / 2) * Mathf.Cos(Mathf.PI * 5 / 3 * millieu), (1 / Mathf.Sqrt(2 * Mathf.PI)) * Mathf.Exp(-Mathf.Pow(millieu, 2) / 2) * Mathf.Sin(Mathf.PI * 5 / 3 * millieu));
                 }
 

@@ -192,7 +192,7 @@ namespace LorreNix.MathFunctions {
 			if(CoGs == null || CoGs.Count == 0 || CoGs.Count % 6 != 0 || templates == null || templates.Count != 6) return;
 
 
-			int validDataCount = Mathf.RoundToInt(CoGs.Count / (float)6);
+			int validDataCount = Mathf.RoundToInt(CoGs.Count / 6f);
 			// clear all childs
 			for (int childIndex = container.childCount - 1; childIndex >= 0; childIndex--) {
 				GameObject.DestroyImmediate(container.GetChild(childIndex).gameObject);
