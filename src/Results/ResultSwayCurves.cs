@@ -36,7 +36,7 @@ public class ResultSwayCurves : MonoBehaviour
     {
         for (int trial = 0; trial < Variables.Instance.TrialNumber; trial++)
         {
-            for (int condition = 0; condition < 6; condition++)
+            for (int condition = 0; condition < SequenceManager.conditionNumber; condition++)
             {
                 Curves[trial][condition].positionCount = DataOutputManager.instance.GetPositions(condition, trial).Count;
 

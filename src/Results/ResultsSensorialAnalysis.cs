@@ -43,7 +43,7 @@ public class ResultsSensorialAnalysis : MonoBehaviour
             Destroy(this);
         }
 
-        SliderCond = new Slider[6][];
+        SliderCond = new Slider[SequenceManager.conditionNumber][];
 
         SliderCond[0] = SliderCond1;
         SliderCond[1] = SliderCond2;
@@ -52,7 +52,7 @@ public class ResultsSensorialAnalysis : MonoBehaviour
         SliderCond[4] = SliderCond5;
         SliderCond[5] = SliderCond6;
 
-        NormativeMarker = new RectTransform[6][];
+        NormativeMarker = new RectTransform[SequenceManager.conditionNumber][];
 
         NormativeMarker[0] = NormativeMarker1;
         NormativeMarker[1] = NormativeMarker2;
@@ -73,7 +73,7 @@ public class ResultsSensorialAnalysis : MonoBehaviour
     private void SetEquilibriumSliders()
     {
         float compositeScore = 0;
-        for (int condition = 0; condition < 6; condition++)
+        for (int condition = 0; condition < SequenceManager.conditionNumber; condition++)
         {
             for (int trial = 0; trial < 3; trial++)
             {
@@ -121,7 +121,7 @@ public class ResultsSensorialAnalysis : MonoBehaviour
 
     private void SetNormativeValues()
     {
-        for (int condition = 0; condition < 6; condition++)
+        for (int condition = 0; condition < SequenceManager.conditionNumber; condition++)
         {
             for (int trial = 0; trial < Variables.Instance.TrialNumber; trial++)
             {

@@ -74,7 +74,7 @@ public class SaveManager : MonoBehaviour
             float[] slopes = { 1.1f, 1.05f, 1.05f, 1.2f, 1.1f, 1.05f };
             int[] correctedEquilibrium = equilibrium.ToArray();
 
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < SequenceManager.conditionNumber; i++)
             {
                 for (int j = 0; j < Variables.Instance.TrialNumber; j++)
                 {

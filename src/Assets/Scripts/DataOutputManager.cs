@@ -71,9 +71,9 @@ public class DataOutputManager : MonoBehaviour
     {
         Solvira.PatientManager.Communication.OnInitialization.AddListener(() =>
         {
-            this.conditionOutput = new ConditionOutputData[6];
+            this.conditionOutput = new ConditionOutputData[SequenceManager.conditionNumber];
 
-            for(int i = 0; i < 6; i++)
+            for(int i = 0; i < SequenceManager.conditionNumber; i++)
             {
                 this.conditionOutput[i] = new ConditionOutputData(Variables.Instance.TrialNumber);
             }
@@ -182,7 +182,7 @@ public class DataOutputManager : MonoBehaviour
         average += this.GetAverage(0);
         average += this.GetAverage(1);
 
-        for(int i = 2; i < 6; i++)
+        for(int i = 2; i < SequenceManager.conditionNumber; i++)
         {
             for(int j = 0; j < Variables.Instance.TrialNumber; j++)
             {
@@ -324,7 +324,7 @@ public class DataOutputManager : MonoBehaviour
     // Process the sway angle from the distance delta AP / ML
     public float SwayAngleFromDistance(float distance)
     {
-        return (Mathf.Asin(distance / (Variables.Instance.Size * 0.5527f)) * Mathf.Rad2Deg);
+        return (Mathf.Asin(distance / (Variables.Instance.Size * Constant.gravityCenterRatio)) * Mathf.Rad2Deg);
     }
 
     public Vector2 ValueToPosition(Vector2 value)
@@ -378,6 +378,6 @@ public class DataOutputManager : MonoBehaviour
     // Process the sway angle from the distance delta AP / ML
     public float DistanceToSwayAngle(float distance)
     {
-        return (Mathf.Asin(distance / (Variables.Instance.Size * 0.5527f)) * Mathf.Rad2Deg);
+        return (Mathf.Asin(distance / (Variables.Instance.Size * Constant.gravityCenterRatio)) * Mathf.Rad2Deg);
     }
 }

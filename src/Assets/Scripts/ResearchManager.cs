@@ -53,9 +53,9 @@ public class ResearchManager : MonoBehaviour
         {
             Debug.Log("Init Research Manager");
 
-            conditionsRawData = new ConditionRawData[6];
+            conditionsRawData = new ConditionRawData[SequenceManager.conditionNumber];
 
-            for(int i = 0; i < 6; i++)
+            for(int i = 0; i < SequenceManager.conditionNumber; i++)
             {
                 conditionsRawData[i] = new ConditionRawData(Variables.Instance.TrialNumber);
             }
@@ -84,7 +84,7 @@ public class ResearchManager : MonoBehaviour
     {
         List<RawData> sampledData = new List<RawData>();
         
-        for (int i = 0; i < 6; i ++)
+        for (int i = 0; i < SequenceManager.conditionNumber; i ++)
             for(int j = 0; j < Variables.Instance.TrialNumber; j++)
                 sampledData.AddRange(SampleData(conditionsRawData[i].TrialsData[j].RawData, sampling));
         

@@ -36,17 +36,17 @@ public class LoadingScreen : MonoBehaviour
 
         LoadingBar.value = 0;
 
-        WaveletsAPLoading = new float[6][];
-        WaveletsMLLoading = new float[6][];
-        PolarLoading = new float[6][];
+        WaveletsAPLoading = new float[SequenceManager.conditionNumber][];
+        WaveletsMLLoading = new float[SequenceManager.conditionNumber][];
+        PolarLoading = new float[SequenceManager.conditionNumber][];
 
-        WaveletsAPFlags = new bool[6][];
-        WaveletsMLFlags = new bool[6][];
-        PolarFlags = new bool[6][];
+        WaveletsAPFlags = new bool[SequenceManager.conditionNumber][];
+        WaveletsMLFlags = new bool[SequenceManager.conditionNumber][];
+        PolarFlags = new bool[SequenceManager.conditionNumber][];
 
         LoadingPercentageText.text = (0).ToString() + "%";
 
-        for (int condition = 0; condition < 6; condition++)
+        for (int condition = 0; condition < SequenceManager.conditionNumber; condition++)
         {
             WaveletsAPLoading[condition] = new float[Variables.Instance.TrialNumber];
             WaveletsMLLoading[condition] = new float[Variables.Instance.TrialNumber];
@@ -96,7 +96,7 @@ public class LoadingScreen : MonoBehaviour
             return true;
         }
 
-        for (int condition = 0; condition < 6; condition++)
+        for (int condition = 0; condition < SequenceManager.conditionNumber; condition++)
         {
             for (int trial = 0; trial < Variables.Instance.TrialNumber; trial++)
             {
@@ -129,7 +129,7 @@ public class LoadingScreen : MonoBehaviour
     {
         loadingCount = 0;
         loadingPercentage = 0f;
-        for (int condition = 0; condition < 6; condition++)
+        for (int condition = 0; condition < SequenceManager.conditionNumber; condition++)
         {
             for (int trial = 0; trial < Variables.Instance.TrialNumber; trial++)
             {

@@ -57,7 +57,7 @@ public class UIManagerMenu : MonoBehaviour {
 		HeightInputfield.text = (HeightInputfield.text == "") ? "" : Mathf.Clamp(int.Parse(HeightInputfield.text), 80, 230).ToString();
 	}
 	public void CalibrateHeightFromCamera() {
-		HeightInputfield.text = ((int)(Camera.main.transform.position.y * 100 * 1 / 0.9380094f)).ToString();
+		HeightInputfield.text = ((int)(Camera.main.transform.position.y * 100 / Constant.averageEyeHeight)).ToString();
 		ClampHeightInputfield();
 	}
 	public void SetTrialNumber(int number) {
