@@ -117,7 +117,6 @@ public class RawDataSerializer : MonoBehaviour
         
         foreach (System.Reflection.FieldInfo field in fields)
         {
-            string propertyName = field.Name;
             string propertyType = field.FieldType.Name;
 
             if (content != "")

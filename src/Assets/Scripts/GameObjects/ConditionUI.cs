@@ -35,8 +35,7 @@ public class ConditionUI : MonoBehaviour
     // ================================PANEL BEHAVIOUR========================================
     public void HighlightPanel()
     {
-        Color highlightColor = CustomColor.instance.BlueHighlightedUI;
-        BackgroundImage.color = highlightColor;
+        BackgroundImage.color = CustomColor.instance.BlueHighlightedUI;
     }
 
     public void LowLightPanel()

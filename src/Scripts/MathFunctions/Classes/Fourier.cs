@@ -178,9 +178,9 @@ namespace LorreNix.MathFunctions
                 int resultIndexStart = Mathf.Clamp(Mathf.FloorToInt(data.Count * freqBase200 / waveletParameters.sampling), 0, data.Count - 1);
                 int resultIndexEnd = Mathf.Clamp(resultIndexStart + 1, 0, data.Count - 1);
                 float beatweenIndex = Mathf.InverseLerp(resultIndexStart, resultIndexEnd, data.Count * freqBase200 / waveletParameters.sampling);
-                float testDouble = Mathf.Lerp((float)result[resultIndexStart].Magnitude, (float)result[resultIndexEnd].Magnitude, beatweenIndex);
+                float magnitude = Mathf.Lerp((float)result[resultIndexStart].Magnitude, (float)result[resultIndexEnd].Magnitude, beatweenIndex);
 
-                colorTable[textureSize - 1 - i] = ColorFromValue(testDouble, freqBase200);
+                colorTable[textureSize - 1 - i] = ColorFromValue(magnitude, freqBase200);
             }
             threadRunning = false;
         }

@@ -181,8 +181,7 @@ namespace LorreNix.MathFunctions
 
 
                     //non lineaire
-                    float waveletElement = Mathf.Log((Vector2.Distance(module, Vector2.zero) / Mathf.Sqrt(filterTimeLong)) + 1);
-                    transformedArray[t, f] = waveletElement;
+                    transformedArray[t, f] = Mathf.Log((Vector2.Distance(module, Vector2.zero) / Mathf.Sqrt(filterTimeLong)) + 1);
                     progression = (t + (waveletParameters.frequencyCount - 1f - f) * (timeCount - 1)) / ((waveletParameters.frequencyCount - 1f) * (timeCount - 1));
                 }
             }
