@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using Solvira.Device.Platform;
 using Solvira.Device.Platform.Internal.MotionVR;
@@ -46,12 +47,17 @@ public class AssessmentTests : SceneTest
         Assert.False(menu.gameObject.activeSelf);
         Assert.Equal(new[] { true, true, false }, scene.LeftPanel.ConditionPanels[5].TrialFeedbacks.Select(t => t.activeSelf));
         Assert.True(scene.Notification.gameObject.activeInHierarchy);
+
+        menu.AgeInputfield.text = "";
+        menu.SetAgeFromInputfield();
+        Assert.Equal(130, Variables.Instance.Age);
     }
 
     [Fact]
     public void ATrialDrawsItsTraceThenScoresAndShowsIt()
     {
         AssessmentScene scene = Started();
+        int calculations = LorreNix.MathFunctions.CalculationThread.calculationThreads.Count;
         StatokinesigramDrawer drawer = StatokinesigramDrawer.instance;
         List<int> trace = new List<int>(), ellipse = new List<int>();
         drawer.StartCoroutine(EveryFrame(() => { trace.Add(drawer.PositionsLineRenderer.positionCount); ellipse.Add(drawer.EllipseLineRenderer.positionCount); }));
@@ -61,6 +67,7 @@ public class AssessmentTests : SceneTest
         Run(scene, "wait 4", "next");
 
         Assert.Equal(100, ellipse.Max());
+        Assert.Equal(calculations, LorreNix.MathFunctions.CalculationThread.calculationThreads.Count);
         Assert.Equal(0, trace.Last() + ellipse.Last());
         Assert.Equal(1, scene.LeftPanel.ConditionPanels[0].TimerFeedbackSlider.value, 1);
         float score = DataOutputManager.instance.GetEquilibrium(0, 0);
@@ -113,7 +120,7 @@ public class AssessmentTests : SceneTest
         Run(scene, "wait 1.5");
         Assert.Equal(new[] { 0.8f, 0.8f, global }, new[] { MotionVR_Manager.FactorFront, MotionVR_Manager.FactorRear, MotionVR_Manager.FactorGlobal }.Select(f => (float)Math.Round(f, 3)));
         Run(scene, "wait 2", "next", "next", "wait 2");
-        Assert.Equal(0, MotionVR_Manager.FactorFront, 3);
+        Assert.Equal(0f, MotionVR_Manager.FactorFront);
         Assert.Equal(-1, MotionVR_Manager.CurrentDynamicPlatformDevice.InitHeight);
         Run(scene, "next");
         Assert.Equal(0.02f, MotionVR_Manager.CurrentDynamicPlatformDevice.InitHeight);
@@ -212,6 +219,16 @@ public class AssessmentTests : SceneTest
         Assert.Equal(new[] { 0, 1 }, order.Take(2));
         Assert.All(Enumerable.Range(0, 6), condition => Assert.Equal(2, order.Count(c => c == condition)));
         Assert.True(SequenceManager.instance.AssessmentIsOver());
+
+        MethodInfo randomize = typeof(SequenceManager).GetMethod("RandomizeSequence", BindingFlags.NonPublic | BindingFlags.Static);
+        HashSet<string> orders = new HashSet<string>();
+        for (int shuffle = 0; shuffle < 500; shuffle++)
+        {
+            int[] sequence = { 0, 1, 2, 3, 4, 5 };
+            randomize.Invoke(null, new object[] { sequence });
+            orders.Add(string.Join("", sequence));
+        }
+        Assert.Equal(24, orders.Count);
     }
 
     [Fact]

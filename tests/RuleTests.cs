@@ -26,6 +26,7 @@ public class RuleTests : SceneTest
         Assert.Equal(1, origin, 4);
 
         Assert.Equal(Mathf.PI / 2, MathUtilities.GetLineTilt(float.PositiveInfinity), 5);
+        Assert.Equal(-Mathf.PI / 2, MathUtilities.GetLineTilt(float.NegativeInfinity), 5);
         Assert.Equal(Mathf.PI / 4, MathUtilities.GetLineTilt(1), 5);
     }
 

@@ -151,7 +151,7 @@ public class SequenceManager : MonoBehaviour
         int n = array.Length;
         while (n > 1)
         {
-            int k = Random.Range(0, --n);
+            int k = Random.Range(0, n--);
             int temp = array[n];
             array[n] = array[k];
             array[k] = temp;

@@ -93,6 +93,7 @@ public class MotionVREventsManager : MonoBehaviour
             SetMotionVRFactors(Mathf.Lerp(startFactor, Variables.Instance.MotionVRAmplitude, elapsedTime / this.transitionDuration));
             yield return new WaitForEndOfFrame();
         }
+        SetMotionVRFactors(Variables.Instance.MotionVRAmplitude);
     }
 
     IEnumerator DisableSwayReferencedCoroutine()
@@ -102,6 +103,7 @@ public class MotionVREventsManager : MonoBehaviour
             SetMotionVRFactors(Mathf.Lerp(startFactor, 0.0f, elapsedTime / this.transitionDuration));
             yield return new WaitForEndOfFrame();
         }
+        SetMotionVRFactors(0.0f);
     }
 
     private void SetMotionVRFactors(float newFactor, bool force = false)

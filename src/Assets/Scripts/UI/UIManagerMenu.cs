@@ -45,10 +45,10 @@ public class UIManagerMenu : MonoBehaviour {
 	}
 
 	public void SetAgeFromInputfield() {
-		Variables.Instance.Age = int.Parse(AgeInputfield.text);
+		if(AgeInputfield.text != "") Variables.Instance.Age = int.Parse(AgeInputfield.text);
 	}
 	public void SetHeightFromInputfield() {
-		Variables.Instance.Size = int.Parse(HeightInputfield.text);
+		if(HeightInputfield.text != "") Variables.Instance.Size = int.Parse(HeightInputfield.text);
 	}
 	public void ClampAgeInputfield() {
 		AgeInputfield.text = (AgeInputfield.text == "") ? "" : Mathf.Clamp(int.Parse(AgeInputfield.text), 10, 130).ToString();

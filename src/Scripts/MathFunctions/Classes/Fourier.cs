@@ -90,6 +90,7 @@ namespace LorreNix.MathFunctions
             waveletParameters.sampling = Mathf.RoundToInt(1 / Time.fixedDeltaTime);
 
             ThreadedFourier(data);
+            calculationThreads.Remove(this);
 
             if (callback_arrayReady != null)
             {
@@ -112,6 +113,7 @@ namespace LorreNix.MathFunctions
             }
 
             yield return new WaitWhile(() => threadRunning);
+            calculationThreads.Remove(this);
 
             if (callback_textureReady != null)
             {

@@ -50,6 +50,7 @@ namespace LorreNix.MathFunctions
             {
                 yield return new WaitForFixedUpdate();
             }
+            calculationThreads.Remove(this);
 
 
             if (callback_textureReady != null)

@@ -122,7 +122,7 @@ namespace LorreNix.MathFunctions {
 		/// </summary>
 		public static float GetLineTilt(float linearSlope) {
 			// if line if rotated of exactly 90° or -90° the slope will be infinity (the line is vertical and pass by x)
-			if(float.IsInfinity(linearSlope)) return 90 * Mathf.Deg2Rad;
+			if(float.IsPositiveInfinity(linearSlope)) return 90 * Mathf.Deg2Rad;
 			else if(float.IsNegativeInfinity(linearSlope)) return -90 * Mathf.Deg2Rad;
 
 			Vector2 slopeToRotation = new Vector2(1, linearSlope).normalized;
@@ -238,6 +238,7 @@ namespace LorreNix.MathFunctions {
 			}
 
 			yield return new WaitWhile(() => threadRunning);
+			calculationThreads.Remove(this);
 			
 			callback_ellipseReady?.Invoke(ellipse);
 		}
