@@ -17,11 +17,11 @@ public class AnalysisTests : SceneTest
     {
         AnalysisScene scene = new AnalysisScene();
         for (int i = 0; i < 100; i++) scene.Execute("point " + (960 + 100 * Math.Sin(i / 8.0)) + " " + (540 + 80 * Math.Sin(i / 4.0)));
-        Run(scene, "key Return", "wait 0.1");
+        Run(scene, "point 960 540", "point 960 540", "key Return", "wait 0.1");
         AnalysisTest analysis = scene.Analysis;
         Assert.NotNull(scene.Ellipse);
         Assert.All(new[] { analysis.waveletAP, analysis.waveletML, analysis.polar, analysis.fourierAPRawImage, analysis.fourierMLRawImage }, image => Assert.NotNull(image.texture));
-        Assert.Equal(100, analysis.trace.Points.Length);
+        Assert.Equal(101, analysis.trace.Points.Length);
         Assert.Equal(new[] { 50, 50 }, new[] { analysis.fourierAPLineRenderer.Points.Length, analysis.fourierMLLineRenderer.Points.Length });
         Assert.Equal(0, analysis.progressionAP.fillAmount);
         Assert.All(new[] { analysis.containerStrategy, analysis.containerCoG }, dots => Assert.True(dots.childCount > 0 && dots.childCount % 6 == 0));
@@ -53,6 +53,11 @@ public class AnalysisTests : SceneTest
         float frequency = 0;
         Fourier.StartCalculation(Enumerable.Range(0, 200).Select(i => Mathf.Sin(2 * Mathf.PI * 2 * i / 50f)).ToList(), spectrum => frequency = Fourier.MaximalFrequency(spectrum));
         Assert.Equal(2, frequency, 3);
+
+        AnalysisScene scene = new AnalysisScene();
+        Run(scene, "point 960 540", "point 980 560", "key F", "wait 0.1");
+        Assert.NotNull(scene.Analysis.fourierAPRawImage.texture);
+        Assert.Single(scene.Analysis.fourierMLLineRenderer.Points);
     }
 
     [Fact]

@@ -43,9 +43,31 @@ public class AnalysisTest : MonoBehaviour
         UnityEngine.Random.InitState(System.DateTime.Now.Millisecond);
     }
 
+    // Keys pressed since the last physics step: a frame can run no physics step, or several
+    static readonly KeyCode[] commandKeys = { KeyCode.Return, KeyCode.E, KeyCode.Backspace, KeyCode.O, KeyCode.P, KeyCode.F, KeyCode.T, KeyCode.S, KeyCode.G };
+    HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+    bool frameKeysTaken;
+
+    void Update()
+    {
+        TakeFrameKeys();
+        frameKeysTaken = false;
+    }
+
+    // Takes the keys pressed in this frame once, whether the frame ran a physics step or not
+    void TakeFrameKeys()
+    {
+        if (!frameKeysTaken)
+        {
+            keysDown.UnionWith(commandKeys.Where(key => Input.GetKeyDown(key)));
+        }
+        frameKeysTaken = true;
+    }
+
     void FixedUpdate()
     {
-        bool requestedUpdate = Input.GetKeyDown(KeyCode.Return);
+        TakeFrameKeys();
+        bool requestedUpdate = keysDown.Contains(KeyCode.Return);
 
         // Check Data
         {
@@ -53,14 +75,14 @@ public class AnalysisTest : MonoBehaviour
 
             if (insert)
             {
-                if (data.Count == 0 || Vector3.Distance(Input.mousePosition, data[data.Count - 1]) > 1)
+                if (data.Count == 0 || Vector3.Distance(Input.mousePosition, new Vector2(data[data.Count - 1].x * 1920, data[data.Count - 1].y * 1080)) > 1)
                 {
                     data.Add(new Vector2(Input.mousePosition.x / 1920, Input.mousePosition.y / 1080));
                 }
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.E) || requestedUpdate)
+        if (keysDown.Contains(KeyCode.E) || requestedUpdate)
         {
 
             ConfidenceEllipse.StartCalculation(this, data, (Ellipse output) =>
@@ -69,7 +91,7 @@ public class AnalysisTest : MonoBehaviour
             });
         }
 
-        if (Input.GetKeyDown(KeyCode.Backspace))
+        if (keysDown.Contains(KeyCode.Backspace))
         {
             data.Clear();
             ellipse = null;
@@ -80,7 +102,7 @@ public class AnalysisTest : MonoBehaviour
             progressionML.fillAmount = 1;
         }
 
-        if (Input.GetKeyDown(KeyCode.O) || requestedUpdate)
+        if (keysDown.Contains(KeyCode.O) || requestedUpdate)
         {
 
             Wavelet.StartCalculation(this, data.Select(x => x.y).ToList(), new Vector2Int(1024, 1024), waveletColors, (Texture2D tex) =>
@@ -97,7 +119,7 @@ public class AnalysisTest : MonoBehaviour
                     });
         }
 
-        if (Input.GetKeyDown(KeyCode.P) || requestedUpdate)
+        if (keysDown.Contains(KeyCode.P) || requestedUpdate)
         {
             Polar.StartCalculation(this, data, new Vector2Int(1024, 1024), polarColors, (Texture2D tex) =>
             {
@@ -105,7 +127,7 @@ public class AnalysisTest : MonoBehaviour
             });
         }
 
-        if (Input.GetKeyDown(KeyCode.F) || requestedUpdate)
+        if (keysDown.Contains(KeyCode.F) || requestedUpdate)
         {
             Fourier.StartCalculation(this, data.Select(x => x.y).ToList(), 1024, waveletColors, (Texture2D tex) =>
             {
@@ -140,12 +162,12 @@ public class AnalysisTest : MonoBehaviour
             });
         }
 
-        if (Input.GetKeyDown(KeyCode.T) || requestedUpdate || Input.GetKey(KeyCode.A))
+        if (keysDown.Contains(KeyCode.T) || requestedUpdate || Input.GetKey(KeyCode.A))
         {
             trace.Points = data.ToArray();
         }
 
-        if (Input.GetKeyDown(KeyCode.S) || requestedUpdate)
+        if (keysDown.Contains(KeyCode.S) || requestedUpdate)
         {
             List<Vector2> leftPoints = new List<Vector2>();
             List<Vector2> rightPoints = new List<Vector2>();
@@ -164,7 +186,7 @@ public class AnalysisTest : MonoBehaviour
             StrategyAnalysis.StartCalculation(leftPoints, rightPoints, limits, containerStrategy, templatesStrategy);
         }
 
-        if (Input.GetKeyDown(KeyCode.G) || requestedUpdate)
+        if (keysDown.Contains(KeyCode.G) || requestedUpdate)
         {
             List<Vector2> points = new List<Vector2>();
             int numberOfPointsType = UnityEngine.Random.Range(1, 4);
@@ -181,6 +203,8 @@ public class AnalysisTest : MonoBehaviour
 
             CenterOfGravity.StartCalculation(points, containerCoG, templatesCoG);
         }
+
+        keysDown.Clear();
     }
 
     private void OnApplicationQuit()

@@ -155,7 +155,7 @@ namespace LorreNix.MathFunctions
 
 
             threadRunning = true;
-            if (data.Count == 0)
+            if (data.Count < 2)
             {
                 threadRunning = false;
                 return;
@@ -177,8 +177,8 @@ namespace LorreNix.MathFunctions
             for (int i = 0; i < textureSize; i++)
             {
                 float freqBase200 = waveletParameters.GetFrequency(Mathf.RoundToInt(waveletParameters.frequencyCount * i / (float)textureSize));
-                int resultIndexStart = Mathf.Clamp(Mathf.FloorToInt(data.Count * freqBase200 / waveletParameters.sampling), 0, data.Count - 1);
-                int resultIndexEnd = Mathf.Clamp(resultIndexStart + 1, 0, data.Count - 1);
+                int resultIndexStart = Mathf.Clamp(Mathf.FloorToInt(data.Count * freqBase200 / waveletParameters.sampling), 0, result.Length - 1);
+                int resultIndexEnd = Mathf.Clamp(resultIndexStart + 1, 0, result.Length - 1);
                 float beatweenIndex = Mathf.InverseLerp(resultIndexStart, resultIndexEnd, data.Count * freqBase200 / waveletParameters.sampling);
                 float magnitude = Mathf.Lerp((float)result[resultIndexStart].Magnitude, (float)result[resultIndexEnd].Magnitude, beatweenIndex);
 
